@@ -1,0 +1,4 @@
+namespace Evlabex.Network
+{
+    public class ADDownLoadStatusResponse : ResponseBase { }
+}

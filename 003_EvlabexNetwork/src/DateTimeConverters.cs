@@ -1,0 +1,26 @@
+namespace Evlabex.Network
+{
+  using Newtonsoft.Json;
+  using Newtonsoft.Json.Converters;
+  using System;
+
+  public class DateTimeConverters : DateTimeConverterBase
+  {
+    private static readonly DateTime _epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(0x7b2, 1, 1));
+
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+    {
+      writer.WriteRawValue(((((DateTime) value) - _epoch).TotalMilliseconds.ToString() + "000"));
+    }
+
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+    {
+      if (reader.Value == null)
+      {
+        return null;
+      }
+      long ticks = Convert.ToInt64(reader.Value);
+      return _epoch.AddMilliseconds((double) ticks);
+    }
+  }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using Evlabex.Logs;
+
+namespace Evlabex.Network
+{
+    public class NetworkCenter
+    {
+        private static NetworkCenter instance;
+        public static NetworkCenter Instance
+        {
+            get
+            {
+                if (instance == null)
+                    instance = new NetworkCenter();
+                return NetworkCenter.instance;
+            }
+        }
+
+        private HttpWebRequest GetRequest<TRequest>(TRequest request)
+            where TRequest : RequestBase
+        {
+            string url = request.CreateURL();
+            LogManager.WriterNormalLog(string.Format("win客户端发起请求-->HTTP URL:{0}", url));
+            var webRequest = (HttpWebRequest)WebRequest.Create(url);
+            webRequest.Method = "Post";
+            webRequest.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
+            webRequest.Timeout = 10000;
+            var requestStream = webRequest.GetRequestStream();
+            var body = request.PostContent();
+            LogManager.WriterNormalLog(body);
+            var bytes = Encoding.UTF8.GetBytes(body);
+            if (bytes != null)
+            {
+                requestStream.Write(bytes, 0, bytes.Length);
+            }
+            requestStream.Close();
+            return webRequest;
+        }
+
+        private TResponse InitResponse<TResponse>(Stream streamResponse, TResponse responseResult) where TResponse : ResponseBase, new()
+        {
+            try
+            {
+                using (var ms = new MemoryStream())
+                {
+                    streamResponse.CopyTo(ms);
+                    var bytes = ms.ToArray();
+                    var result = Encoding.UTF8.GetString(bytes);
+                    if (!string.IsNullOrWhiteSpace(result))
+                    {
+                        LogManager.WriterNormalLog(string.Format("请求成功服务端回复{0}", result));
+                        responseResult = Newtonsoft.Json.JsonConvert.DeserializeObject<TResponse>(result);
+                    }
+                    else
+                    {
+                        responseResult.Message = "返回空";
+                    }
+                }
+            }
+            catch (Exception exp)
+            {
+                LogManager.WriterExceptionLog(string.Format("请求失败信息:" + exp.Message));
+                responseResult.Message = exp.Message;
+            }
+            return responseResult;
+        }
+
+
+
+
+        public void SendRequest<TRequest, TResponse>(TRequest request, Action<TResponse> response)
+
+            where TRequest : RequestBase
+            where TResponse : ResponseBase, new()
+        {
+            var responseResult = new TResponse();
+            responseResult.Code = -801;
+
+
+            try
+            {
+                var webRequest = GetRequest(request);
+                webRequest.BeginGetResponse(result =>
+                {
+                    try
+                    {
+                        var streamResponse = ((HttpWebResponse)webRequest.EndGetResponse(result)).GetResponseStream();
+                        responseResult = InitResponse(streamResponse, responseResult);
+                        response(responseResult);
+                        webRequest.Abort();
+                    }
+                    catch (Exception exp)
+                    {
+                        webRequest.Abort();
+                        LogManager.WriterExceptionLog(string.Format("请求失败信息:" + exp.Message));
+                        responseResult.Message = exp.Message;
+                        response(responseResult);
+                    }
+                }, webRequest);
+            }
+            catch (Exception exp)
+            {
+                responseResult.Message = exp.Message;
+                response(responseResult);
+            }
+        }
+
+
+        public TResponse SendRequest<TRequest, TResponse>(TRequest request)
+           where TRequest : RequestBase
+           where TResponse : ResponseBase, new()
+        {
+            var responseResult = new TResponse();
+            responseResult.Code = -801;
+            HttpWebRequest webRequest = null;
+            try
+            {
+                webRequest = GetRequest(request);
+                var streamResponse = ((HttpWebResponse)webRequest.GetResponse()).GetResponseStream();
+                responseResult = InitResponse(streamResponse, responseResult);
+            }
+            catch (Exception exp)
+            {
+                responseResult.Message = exp.Message;
+            }
+            if (webRequest != null)
+            {
+                webRequest.Abort();
+            }
+            return responseResult;
+        }
+
+        public void GetUrlRequest(string url)
+        {
+            var webRequest = (HttpWebRequest)WebRequest.Create(url);
+            webRequest.Method = "Get";
+            webRequest.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
+            webRequest.Timeout = 10000;
+            LogManager.WriterExceptionLog(string.Format("调用展现量上报请求接口:{0}", url));
+            try
+            {
+                webRequest.BeginGetResponse(response =>
+                {
+                    try
+                    {
+                        var streamResponse = ((HttpWebResponse)webRequest.EndGetResponse(response)).GetResponseStream();
+                        using (var ms = new MemoryStream())
+                        {
+                            streamResponse.CopyTo(ms);
+                            var bytes = ms.ToArray();
+                            var result = Encoding.UTF8.GetString(bytes);
+                            if (result != null)
+                            {
+                                LogManager.WriterNormalLog(result);
+                            }
+                        }
+                    }
+                    catch (Exception exp)
+                    {
+                        LogManager.WriterExceptionLog("上报展示记录异常:" + exp.Message);
+                    }
+                }, webRequest);
+            }
+            catch (Exception exp)
+            {
+                LogManager.WriterExceptionLog("上报展示记录异常:" + exp.Message);
+            }
+        }
+    }
+}
