@@ -2,8 +2,12 @@
 // script call it with two callbacks. This console program does the host's part and no more:
 //   mono lanrilin.exe <database-file> [password]
 // then one call a line on standard input: <Method> <argument>.
+// In the background it does the host's part with the ad service: it registers the device, fetches the ad list,
+// and reports status and impressions for the ads.
 using CefSharp;
+using Evlabex.Network;
 using Plugin;
+using POS.Config;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -38,6 +42,55 @@ namespace Lanrilin
 
     class Program
     {
+        static TRequest Signed<TRequest>(TRequest request) where TRequest : RequestBase
+        {
+            request.RequestInfo.AppId = PosConfig.appid;
+            request.RequestInfo.AppKey = PosConfig.appkey;
+            return request;
+        }
+
+        static Task ServeAds()
+        {
+            RegisterRequest register = Signed(new RegisterRequest());
+            register.RequestBody.AppId = PosConfig.appid;
+            register.RequestBody.AppKey = PosConfig.appkey;
+            register.RequestBody.DeviceName = Environment.MachineName;
+            RegisterResponse registered = NetworkCenter.Instance.SendRequest<RegisterRequest, RegisterResponse>(register);
+            Console.WriteLine("register: " + registered.Code + " " + registered.Message);
+            TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
+            if (registered.Code != 0)
+            {
+                done.SetResult(false);
+                return done.Task;
+            }
+
+            string uuid = registered.Body.DeviceUuid;
+            GetAdsRequest list = Signed(new GetAdsRequest { Uuid = uuid });
+            list.RequestBody.DeviceUuid = uuid;
+            NetworkCenter.Instance.SendRequest<GetAdsRequest, GetAdsResponse>(list, response =>
+            {
+                Console.WriteLine("ad list: " + response.Code + " " + response.Message);
+                if (response.Code == 0 && response.Body.ADItems != null)
+                {
+                    ADDownLoadStatusRequest status = Signed(new ADDownLoadStatusRequest { Uuid = uuid });
+                    status.RequestBody.DeviceUuid = uuid;
+                    foreach (ADItem ad in response.Body.ADItems)
+                    {
+                        Console.WriteLine("ad {0}: type {1} {2} from {3} to {4}", ad.ID, ad.AdType, ad.Url, ad.StartTime, ad.EndTime);
+                        status.RequestBody.StatusData.Add(new ADItemDownloadStatus { AdId = ad.ID, Status = 2 });
+                    }
+                    ADDownLoadStatusResponse reported = NetworkCenter.Instance.SendRequest<ADDownLoadStatusRequest, ADDownLoadStatusResponse>(status);
+                    Console.WriteLine("status report: " + reported.Code + " " + reported.Message);
+                    foreach (ADItem ad in response.Body.ADItems)
+                    {
+                        NetworkCenter.Instance.GetUrlRequest(ad.TrackUrl);
+                    }
+                }
+                done.SetResult(true);
+            });
+            return done.Task;
+        }
+
         static int Main(string[] args)
         {
             if (args.Length < 1)
@@ -47,6 +100,7 @@ namespace Lanrilin
             }
             SQLitePlugin plugin = new SQLitePlugin();
             plugin.OpenDatabase(args[0], args.Length > 1 ? args[1] : "");
+            Task ads = Task.Run(() => ServeAds());
 
             Type[] signature = { typeof(string), typeof(IJavascriptCallback), typeof(IJavascriptCallback) };
             List<Task> pending = new List<Task>();
@@ -73,6 +127,7 @@ namespace Lanrilin
                     Console.WriteLine("threw: " + ex.InnerException.Message);
                 }
             }
+            pending.Add(ads);
             Task.WaitAll(pending.ToArray());
             return 0;
         }

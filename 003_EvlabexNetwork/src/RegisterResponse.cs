@@ -1,0 +1,6 @@
+namespace Evlabex.Network
+{
+    public class RegisterResponse : ResponseBase<RegisterResponsePackage>
+    {
+    }
+}
