@@ -10,6 +10,7 @@ status report and each GET that it records."""
 import argparse
 import hashlib
 import json
+import re
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
@@ -51,7 +52,7 @@ class Handler(BaseHTTPRequestHandler):
         request = json.loads(payload)
         if url.path == "/device/register.shtml":
             uuid = md5(request.get("app-id", "") + "/" + request.get("device-name", ""))
-            product_key = "a1" + md5(request.get("app-id", ""))[:9]
+            product_key = re.sub("[^a-z0-9]", "", request.get("app-id", "").lower())
             return self.answer(0, "ok", {"device-uuid": uuid, "device-secret": md5(args.appkey + uuid),
                                          "topic-productkey": product_key,
                                          "topic-subcommand": "/{}/{}/user/command".format(product_key, uuid)})

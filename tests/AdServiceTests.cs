@@ -94,20 +94,20 @@ namespace Tests
             Assert.Equal(0, response.Code);
             Assert.Equal(32, response.Body.DeviceUuid.Length);
             Assert.NotEmpty(response.Body.DeviceSecret);
-            Assert.StartsWith("a1", response.Body.TopicProductkey);
+            Assert.Equal("yourappid", response.Body.TopicProductkey);
             Assert.Equal("/" + response.Body.TopicProductkey + "/" + response.Body.DeviceUuid + "/user/command", response.Body.TopicSubcommand);
         }
 
         [Fact]
-        public void AdListArrivesThroughTheCallback()
+        public async Task AdListArrivesThroughTheCallback()
         {
             TaskCompletionSource<GetAdsResponse> received = new TaskCompletionSource<GetAdsResponse>();
             GetAdsRequest request = Signed(new GetAdsRequest { Uuid = "device-1" });
 
             NetworkCenter.Instance.SendRequest<GetAdsRequest, GetAdsResponse>(request, response => received.SetResult(response));
 
-            Assert.True(received.Task.Wait(10000));
-            GetAdsResponse ads = received.Task.Result;
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(10000)));
+            GetAdsResponse ads = await received.Task;
             Assert.Equal(0, ads.Code);
             Assert.Equal(new[] { 101, 102 }, ads.Body.ADItems.Select(ad => ad.ID));
             Assert.Equal(new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), ads.Body.ADItems[0].StartTime.ToUniversalTime());

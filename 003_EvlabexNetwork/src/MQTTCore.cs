@@ -37,6 +37,8 @@ namespace Evlabex.Network
         public MQTTCore()
         {
             LogManager.WriterNormalLog("监听系统网络状态");
+            NetworkChange.NetworkAvailabilityChanged += NetworkChangeNetworkAvailabilityChanged;
+            NetworkChange.NetworkAddressChanged += NetworkChangeNetworkAddressChanged;
             task = new Task(WaiteConnect);
             LogManager.WriterNormalLog("重连线程初始化完毕");
         }

@@ -284,7 +284,7 @@ namespace uPLibrary.Networking.M2Mqtt
 
         private ushort NextId()
         {
-            return (ushort)(Interlocked.Increment(ref lastId) % ushort.MaxValue + 1);
+            return (ushort)((Interlocked.Increment(ref lastId) - 1) % ushort.MaxValue + 1);
         }
 
         private void Send(int type, MemoryStream body)

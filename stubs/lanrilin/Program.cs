@@ -3,9 +3,11 @@
 //   mono lanrilin.exe <database-file> [password]
 // then one call a line on standard input: <Method> <argument>.
 // In the background it does the host's part with the ad service: it registers the device, fetches the ad list,
-// and reports status and impressions for the ads.
+// reports status and impressions for the ads, and prints the device commands that arrive over MQTT and the
+// machine's network state.
 using CefSharp;
 using Evlabex.Network;
+using Newtonsoft.Json;
 using Plugin;
 using POS.Config;
 using System;
@@ -64,6 +66,12 @@ namespace Lanrilin
                 return done.Task;
             }
 
+            Console.WriteLine("device " + registered.Body.DeviceUuid + ", command topic " + registered.Body.TopicSubcommand);
+            MQTTCore.Instance.Connected += () => Console.WriteLine("mqtt: connected");
+            MQTTCore.Instance.PublishReceived += message =>
+                Console.WriteLine("command: {0} {1} {2}", message.command, message.message_id, message.data == null ? "" : message.data.ToString(Formatting.None));
+            MQTTCore.Instance.Subscribe(registered.Body);
+
             string uuid = registered.Body.DeviceUuid;
             GetAdsRequest list = Signed(new GetAdsRequest { Uuid = uuid });
             list.RequestBody.DeviceUuid = uuid;
@@ -100,6 +108,8 @@ namespace Lanrilin
             }
             SQLitePlugin plugin = new SQLitePlugin();
             plugin.OpenDatabase(args[0], args.Length > 1 ? args[1] : "");
+            Console.WriteLine("network: " + NetworkManager.Instance.LocalState);
+            NetworkManager.Instance.NetworkChanged += (local, remote) => Console.WriteLine("network changed: " + local + " " + remote);
             Task ads = Task.Run(() => ServeAds());
 
             Type[] signature = { typeof(string), typeof(IJavascriptCallback), typeof(IJavascriptCallback) };
@@ -129,6 +139,7 @@ namespace Lanrilin
             }
             pending.Add(ads);
             Task.WaitAll(pending.ToArray());
+            MQTTCore.Instance.Dispose();
             return 0;
         }
     }
