@@ -13,7 +13,6 @@ keys=$1
 shift
 domain=iot-as-mqtt.cn-shanghai.aliyuncs.com
 scratch=$(mktemp -d)
-chmod 755 "$scratch"
 supervisor=
 cleanup() {
   [ -z "$supervisor" ] || kill "$supervisor" 2>/dev/null || true
