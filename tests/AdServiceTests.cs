@@ -1,6 +1,7 @@
 using Evlabex.Network;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -129,9 +130,18 @@ namespace Tests
         [Fact]
         public void ImpressionIsAGetOfTheTrackUrl()
         {
-            NetworkCenter.Instance.GetUrlRequest("http://track.adserver.example/imp?ad=7");
+            string[] urls = { "http://track.adserver.example/imp?ad=7", "http://track.adserver.example/imp?ad=8", "http://track.adserver.example/imp?ad=9" };
+            foreach (string url in urls)
+            {
+                NetworkCenter.Instance.GetUrlRequest(url);
+            }
 
-            service.WaitFor(line => line.Contains("\"GET\"") && line.Contains("imp?ad=7"));
+            var received = new HashSet<string>();
+            while (received.Count < urls.Length)
+            {
+                received.Add(service.WaitFor(line => line.Contains("\"GET\"") && line.Contains("imp?ad=")));
+            }
+            Assert.All(urls, url => Assert.Contains(received, line => line.Contains(new Uri(url).PathAndQuery)));
         }
 
         [Fact]

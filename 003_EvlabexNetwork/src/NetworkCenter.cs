@@ -157,6 +157,7 @@ namespace Evlabex.Network
                                 LogManager.WriterNormalLog(result);
                             }
                         }
+                        webRequest.Abort();
                     }
                     catch (Exception exp)
                     {
