@@ -11,6 +11,7 @@ import argparse
 import hashlib
 import json
 import re
+import threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
@@ -19,8 +20,12 @@ def md5(text):
     return hashlib.md5(text.encode("utf-8")).hexdigest()
 
 
+lock = threading.Lock()
+
+
 def record(**entry):
-    print(json.dumps(entry, ensure_ascii=False), flush=True)
+    with lock:
+        print(json.dumps(entry, ensure_ascii=False), flush=True)
 
 
 class Handler(BaseHTTPRequestHandler):
