@@ -162,6 +162,8 @@ namespace Tests
             Assert.Equal("2", Scalar(plugin, "select count(*) from units where name in ('a','b')"));
 
             Assert.Equal(1, plugin.ExecuteSqlBatch_sqls("  "));
+            plugin.ExecuteSqlBatch_sqls("insert into settings(key, remark) values('k1', 'paid; change given');insert into settings(key, remark) values('k2', \"it's; ok\")");
+            Assert.Equal("paid; change given|it's; ok", Scalar(plugin, "select group_concat(remark, '|') from settings where key in ('k1','k2')"));
 
             Assert.ThrowsAny<Exception>(() => plugin.ExecuteSqlBatch_sqls("insert into units(name) values('c');insert into nowhere values(1);insert into units(name) values('d')", null, error));
             Assert.Contains("nowhere", JObject.Parse((string)error.Value())["message"].ToString());

@@ -7,6 +7,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace Plugin
@@ -132,7 +133,7 @@ namespace Plugin
             }
             catch (Exception ex)
             {
-                results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":\"" + ex.Message + "\"}";
+                results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                 results = results.Replace("\r\n", "");
                 if (errorBack != null)
                 {
@@ -176,7 +177,7 @@ namespace Plugin
                     {
                         using (errorBack)
                         {
-                            string results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":\"" + ex.Message + "\"}";
+                            string results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                             results = results.Replace("\r\n", "");
                             await errorBack.ExecuteAsync(results);
                         }
@@ -189,7 +190,7 @@ namespace Plugin
 
         public int ExecuteSqlBatch_sqls(string sqls, IJavascriptCallback successback = null, IJavascriptCallback errorBack = null)
         {
-            //sql以;分割，要处理最后一个sql末尾可能自带有;可能没有
+            //sql以引号外的;分割，要处理最后一个sql末尾可能自带有;可能没有
             sqls = sqls.Trim();
             if (String.IsNullOrEmpty(sqls))
             {
@@ -211,7 +212,7 @@ namespace Plugin
                 sqls = sqls.Substring(0, sqls.Length - 1);
             }
 
-            List<string> sqlList = sqls.Split(';').ToList();
+            List<string> sqlList = Regex.Matches(sqls, "(?:'[^']*'|\"[^\"]*\"|[^;])+").Cast<Match>().Select(match => match.Value).ToList();
 
             return ExecuteSqlBatch(sqlList, successback, errorBack);
         }
@@ -264,7 +265,7 @@ namespace Plugin
                     {
                         using (errorBack)
                         {
-                            string results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":\"" + ex.Message + "\"}";
+                            string results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
                             results = results.Replace("\r\n", "");
                             await errorBack.ExecuteAsync(results);
                         }
