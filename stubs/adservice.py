@@ -1,16 +1,19 @@
 #!/usr/bin/env python3
 """Stand-in for the ad service that 003_EvlabexNetwork talks to; the service itself is not rebuilt here.
 
-    python3 stubs/adservice.py --appkey KEY --ads stubs/ads.json [--port PORT]
+    python3 stubs/adservice.py --appkey KEY --ads stubs/ads.json [--port PORT] [--cert FILE --key FILE]
 
 It listens on 127.0.0.1 and is reached as an HTTP proxy (http_proxy=http://127.0.0.1:PORT), since the code's
-base URL is fixed. It checks each POST's sign as RequestInfoBase makes it, with the app key it is started with,
-and answers {"code":..,"message":..,"payload":..}. It prints "listening PORT" once, then one JSON line for each
-status report and each GET that it records."""
+base URL is fixed; HTTPS comes through CONNECT and is served with the certificate and key given (by default
+$STUB_CERT and $STUB_KEY, which stubs/broker.sh makes for *.adserver.example). It checks each POST's sign as
+RequestInfoBase makes it, with the app key it is started with, and answers {"code":..,"message":..,"payload":..}.
+It prints "listening PORT" once, then one JSON line for each status report and each GET that it records."""
 import argparse
 import hashlib
 import json
+import os
 import re
+import ssl
 import threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
@@ -40,6 +43,13 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(data)
 
+    def do_CONNECT(self):
+        self.send_response(200, "Connection established")
+        self.end_headers()
+        self.request = tls.wrap_socket(self.request, server_side=True)
+        self.setup()
+        self.close_connection = False
+
     def do_GET(self):
         record(method="GET", url=self.path)
         self.reply("ok", "text/plain")
@@ -48,7 +58,7 @@ class Handler(BaseHTTPRequestHandler):
         url = urlsplit(self.path)
         query = {key: values[0] for key, values in parse_qs(url.query, keep_blank_values=True).items()}
         body = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode("utf-8")
-        payload = body[len("payload="):] if body.startswith("payload=") else body
+        payload = parse_qs(body, keep_blank_values=True).get("payload", [body])[0]
         signed = "appid={}&appkey={}&payload={}&sequence={}&timestamp={}&uuid={}&version={}".format(
             query.get("appid", ""), args.appkey, payload, query.get("sequence", ""), query.get("timestamp", ""),
             query.get("uuid", ""), query.get("version", ""))
@@ -77,7 +87,11 @@ parser = argparse.ArgumentParser()
 parser.add_argument("--appkey", required=True)
 parser.add_argument("--ads", required=True)
 parser.add_argument("--port", type=int, default=0)
+parser.add_argument("--cert", default=os.environ.get("STUB_CERT"))
+parser.add_argument("--key", default=os.environ.get("STUB_KEY"))
 args = parser.parse_args()
+tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+tls.load_cert_chain(args.cert, args.key)
 server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
 print("listening", server.server_address[1], flush=True)
 server.serve_forever()

@@ -6,7 +6,8 @@
 # pointed at 127.0.0.1 (for COMMAND only), and stops the broker when COMMAND ends. A broker that exits or is
 # killed (pkill -x mosquitto) is started again.
 #   usage: stubs/broker.sh "PRODUCT_KEY [PRODUCT_KEY ...]" COMMAND [ARGS ...]
-# COMMAND sees BROKER_PID_FILE (the running broker's pid) and BROKER_LOG (the broker's log).
+# COMMAND sees BROKER_PID_FILE (the running broker's pid), BROKER_LOG (the broker's log), and STUB_CERT and
+# STUB_KEY: the run's server certificate, also for *.adserver.example, and its key, for stubs/adservice.py.
 set -euo pipefail
 [ $# -ge 2 ] || { sed -n 's/^#   usage: //p' "$0" >&2; exit 2; }
 keys=$1
@@ -24,7 +25,7 @@ trap cleanup EXIT
 cd "$scratch"
 openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj "/CN=Broker stand-in CA" -keyout ca.key -out ca.crt 2>/dev/null
 openssl req -newkey rsa:2048 -nodes -subj "/CN=*.$domain" -keyout server.key -out server.csr 2>/dev/null
-printf 'subjectAltName=DNS:*.%s\nbasicConstraints=CA:FALSE\n' "$domain" > server.ext
+printf 'subjectAltName=DNS:*.%s,DNS:*.adserver.example\nbasicConstraints=CA:FALSE\n' "$domain" > server.ext
 openssl x509 -req -in server.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 2 -extfile server.ext -out server.crt 2>/dev/null
 HOME=$scratch cert-sync --quiet --user ca.crt >/dev/null
 cat > mosquitto.conf <<CONF
@@ -60,6 +61,7 @@ for _ in $(seq 50); do
 done
 
 export BROKER_PID_FILE=$scratch/mosquitto.pid BROKER_LOG=$scratch/mosquitto.log
+export STUB_CERT=$scratch/server.crt STUB_KEY=$scratch/server.key
 export NUGET_PACKAGES=${NUGET_PACKAGES:-$HOME/.nuget/packages} HOME=$scratch
 unset XDG_CONFIG_HOME
 unshare -m sh -c 'mount --bind "$0" /etc/hosts && exec "$@"' "$scratch/hosts" "$@"

@@ -1,4 +1,5 @@
 using Evlabex.Network;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -97,6 +98,9 @@ namespace Tests
             Assert.NotEmpty(response.Body.DeviceSecret);
             Assert.Equal("yourappid", response.Body.TopicProductkey);
             Assert.Equal("/" + response.Body.TopicProductkey + "/" + response.Body.DeviceUuid + "/user/command", response.Body.TopicSubcommand);
+
+            request.RequestBody.DeviceName = "till 1+2 & 100%";
+            Assert.Equal(0, NetworkCenter.Instance.SendRequest<RegisterRequest, RegisterResponse>(request).Code);
         }
 
         [Fact]
@@ -114,6 +118,12 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), ads.Body.ADItems[0].StartTime.ToUniversalTime());
             Assert.Equal(new DateTime(2027, 1, 2, 0, 0, 0, DateTimeKind.Utc), ads.Body.ADItems[1].EndTime.ToUniversalTime());
             Assert.Equal("http://track.adserver.example/imp?ad=102", ads.Body.ADItems[1].TrackUrl);
+
+            string json = JsonConvert.SerializeObject(ads.Body.ADItems[0]);
+            Assert.Contains("\"start-time\":1796083200000,", json);
+            Assert.Equal(ads.Body.ADItems[0].EndTime, JsonConvert.DeserializeObject<ADItem>(json).EndTime);
+            DateTime time = new DateTime(2026, 12, 15, 9, 30, 0);
+            Assert.Equal(time, JsonConvert.DeserializeObject<DateTime>(JsonConvert.SerializeObject(time, new DateTimeSringConverters()), new DateTimeSringConverters()));
         }
 
         [Fact]
@@ -160,7 +170,7 @@ namespace Tests
                 string expected = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(signed)).Select(b => b.ToString("x2")));
                 Assert.Equal(expected, query["sign"]);
             }
-            Assert.Equal("http://api7.adserver.example/ad/list.shtml", url.GetLeftPart(UriPartial.Path));
+            Assert.Equal("https://api7.adserver.example/ad/list.shtml", url.GetLeftPart(UriPartial.Path));
         }
 
         [Fact]

@@ -45,15 +45,15 @@ namespace Tests
         [Fact]
         public void CommandsArriveAndArriveAgainAfterTheBrokerDrops()
         {
-            bool connected = false;
+            int connects = 0;
             using (MQTTCore core = new MQTTCore())
             {
-                core.Connected += () => connected = true;
+                core.Connected += () => connects++;
                 core.PublishReceived += message => received.Add(message);
                 core.Subscribe(new RegisterResponsePackage { TopicProductkey = "testproduct", DeviceUuid = "device-1", DeviceSecret = "s3cret", TopicSubcommand = Topic });
 
                 MQTTMessage first = PublishUntilReceived("{\"device-uuid\":\"device-1\",\"message-id\":\"m1\",\"command\":\"play\",\"data\":{\"ad\":101}}");
-                Assert.True(connected);
+                Assert.Equal(1, connects);
                 Assert.Equal("play", first.command);
                 Assert.Equal("m1", first.message_id);
                 Assert.Equal(101, (int)first.data["ad"]);
@@ -61,7 +61,9 @@ namespace Tests
                     File.ReadAllText(Environment.GetEnvironmentVariable("BROKER_LOG")));
 
                 Publish("{\"message-id\":\"m2\",\"data\":{}}");
+                Publish("stop now");
                 Assert.Equal("m3", PublishUntilReceived("{\"message-id\":\"m3\",\"command\":\"stop\"}").message_id);
+                Assert.Equal(1, connects);
 
                 Process.GetProcessById(int.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("BROKER_PID_FILE")))).Kill();
                 Assert.Equal("m4", PublishUntilReceived("{\"message-id\":\"m4\",\"command\":\"play\"}").message_id);

@@ -10,7 +10,7 @@ namespace Evlabex.Network
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
-      writer.WriteRawValue(((((DateTime) value) - _epoch).TotalMilliseconds.ToString() + "000"));
+      writer.WriteValue((long)(((DateTime) value) - _epoch).TotalMilliseconds);
     }
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

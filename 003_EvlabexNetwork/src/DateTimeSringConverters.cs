@@ -14,7 +14,7 @@ namespace Evlabex.Network
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            writer.WriteRawValue(value.ToString());
+            writer.WriteValue(value.ToString());
         }
     }
 }

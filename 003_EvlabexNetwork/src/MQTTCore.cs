@@ -223,6 +223,7 @@ namespace Evlabex.Network
                     client.MqttMsgSubscribed -= ClientMqttMsgSubscribed;
                     client.ConnectionClosed -= ClientConnectionClosed;
                     isconnected = false;
+                    Disconnect();
                     client = null;
                 }
                 if (TopicUrl.StartsWith("ssl:"))
@@ -288,7 +289,16 @@ namespace Evlabex.Network
         {
             string message = System.Text.Encoding.UTF8.GetString(e.Message);
             LogManager.WriterNormalLog("Received = " + message + " on topic =" + e.Topic);
-            MQTTMessage mqttMessage = JsonConvert.DeserializeObject<MQTTMessage>(message);
+            MQTTMessage mqttMessage;
+            try
+            {
+                mqttMessage = JsonConvert.DeserializeObject<MQTTMessage>(message);
+            }
+            catch (JsonException exp)
+            {
+                LogManager.WriterExceptionLog("消息格式错误:" + exp.Message);
+                return;
+            }
             if (mqttMessage != null && !string.IsNullOrWhiteSpace(mqttMessage.command))
             {
                 if (PublishReceived != null)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using Evlabex.Logs;
 
 namespace Evlabex.Network
@@ -71,6 +72,20 @@ namespace Evlabex.Network
 
 
 
+        /// <summary>
+        /// 异步请求不受Timeout约束,超时后中止请求
+        /// </summary>
+        private void AbortOnTimeout(HttpWebRequest webRequest, IAsyncResult asyncResult)
+        {
+            ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, (state, timedOut) =>
+            {
+                if (timedOut)
+                {
+                    webRequest.Abort();
+                }
+            }, null, webRequest.Timeout, true);
+        }
+
         public void SendRequest<TRequest, TResponse>(TRequest request, Action<TResponse> response)
 
             where TRequest : RequestBase
@@ -83,12 +98,14 @@ namespace Evlabex.Network
             try
             {
                 var webRequest = GetRequest(request);
-                webRequest.BeginGetResponse(result =>
+                var asyncResult = webRequest.BeginGetResponse(result =>
                 {
+                    bool answered = false;
                     try
                     {
                         var streamResponse = ((HttpWebResponse)webRequest.EndGetResponse(result)).GetResponseStream();
                         responseResult = InitResponse(streamResponse, responseResult);
+                        answered = true;
                         response(responseResult);
                         webRequest.Abort();
                     }
@@ -97,9 +114,13 @@ namespace Evlabex.Network
                         webRequest.Abort();
                         LogManager.WriterExceptionLog(string.Format("请求失败信息:" + exp.Message));
                         responseResult.Message = exp.Message;
-                        response(responseResult);
+                        if (!answered)
+                        {
+                            response(responseResult);
+                        }
                     }
                 }, webRequest);
+                AbortOnTimeout(webRequest, asyncResult);
             }
             catch (Exception exp)
             {
@@ -142,7 +163,7 @@ namespace Evlabex.Network
             LogManager.WriterExceptionLog(string.Format("调用展现量上报请求接口:{0}", url));
             try
             {
-                webRequest.BeginGetResponse(response =>
+                var asyncResult = webRequest.BeginGetResponse(response =>
                 {
                     try
                     {
@@ -164,6 +185,7 @@ namespace Evlabex.Network
                         LogManager.WriterExceptionLog("上报展示记录异常:" + exp.Message);
                     }
                 }, webRequest);
+                AbortOnTimeout(webRequest, asyncResult);
             }
             catch (Exception exp)
             {

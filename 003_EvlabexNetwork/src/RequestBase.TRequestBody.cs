@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System.Net;
 
 namespace Evlabex.Network
 {
@@ -19,7 +20,7 @@ namespace Evlabex.Network
     }
     public override string PostContent()
     {
-      return string.Format("payload={0}", ToJson(RequestBody));
+      return string.Format("payload={0}", WebUtility.UrlEncode(ToJson(RequestBody)));
     }
   }
 }

@@ -4,7 +4,7 @@ namespace Evlabex.Network
 {
     public class ZENLETECRequestInfo : RequestInfoBase
     {
-        const string url = "http://{0}.adserver.example";
+        const string url = "https://{0}.adserver.example";
 
         public override string BaseUrl
         {
