@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the ad service that 003_EvlabexNetwork talks to; the service itself is not rebuilt here.
 
-    python3 stubs/adservice.py --appkey KEY --ads stubs/ads.json [--port PORT] [--cert FILE --key FILE]
+    python3 stubs/adservice.py --appkey KEY --ads stubs/ads.json [--port PORT] --cert FILE --key FILE
 
 It listens on 127.0.0.1 and is reached as an HTTP proxy (http_proxy=http://127.0.0.1:PORT), since the code's
 base URL is fixed; HTTPS comes through CONNECT and is served with the certificate and key given (by default
