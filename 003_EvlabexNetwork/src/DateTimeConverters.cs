@@ -6,7 +6,7 @@ namespace Evlabex.Network
 
   public class DateTimeConverters : DateTimeConverterBase
   {
-    private static readonly DateTime _epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(0x7b2, 1, 1));
+    private static readonly DateTime _epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
@@ -19,8 +19,8 @@ namespace Evlabex.Network
       {
         return null;
       }
-      long ticks = Convert.ToInt64(reader.Value);
-      return _epoch.AddMilliseconds((double) ticks);
+      long milliseconds = Convert.ToInt64(reader.Value);
+      return _epoch.AddMilliseconds(milliseconds);
     }
   }
 }

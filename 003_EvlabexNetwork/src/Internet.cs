@@ -6,7 +6,7 @@ namespace Evlabex.Network
     {
         [DllImport("wininet.dll")]
         //返回true为联网，返回false为未联网
-        private extern static bool InternetGetConnectedState(int Description, int ReservedValue);
+        private extern static bool InternetGetConnectedState(int flags, int reserved);
 
 
         //测试是否联网的方法

@@ -16,7 +16,7 @@ namespace Evlabex.Network
 
         public delegate void ConnectedDelegate();
         private Task task;
-        private bool isDisposable = false;
+        private bool isDisposed = false;
         private bool isconnected = false;
         private MqttClient client;
 
@@ -48,10 +48,10 @@ namespace Evlabex.Network
         /// </summary>
         private void WaiteConnect()
         {
-            while (!isDisposable)
+            while (!isDisposed)
             {
                 System.Threading.Thread.Sleep(10000);
-                if (!IsConnected && !isDisposable)
+                if (!IsConnected && !isDisposed)
                 {
                     NewConnect();
                 }
@@ -110,12 +110,12 @@ namespace Evlabex.Network
         /// <summary>
         /// MQTT 订阅地址
         /// </summary>
-        private string TopicUrl { get; set; }
+        private string BrokerUrl { get; set; }
 
         private string ClientId { get; set; }
-        private string Topic_user_name { get; set; }
-        private string Topic_password { get; set; }
-        private string Topic_sub_command { get; set; }
+        private string UserName { get; set; }
+        private string Password { get; set; }
+        private string CommandTopic { get; set; }
 
         public event PublishReceivedDelegate PublishReceived;
         public event ConnectedDelegate Connected;
@@ -128,13 +128,13 @@ namespace Evlabex.Network
         {
             try
             {
-                byte code = client.Connect(ClientId, Topic_user_name, Topic_password, false, 60);
+                byte code = client.Connect(ClientId, UserName, Password, false, 60);
                 if (code != 0)
                 {
                     LogManager.WriterNormalLog("未能连接到MQTT");
                     return false;
                 }
-                topics = new string[] { Topic_sub_command };
+                topics = new string[] { CommandTopic };
                 client.Subscribe(topics, new byte[] { 1 });
                 LogManager.WriterNormalLog("设备连接物联网成功");
                 isconnected = true;
@@ -146,11 +146,11 @@ namespace Evlabex.Network
             catch (Exception exp)
             {
                 isconnected = false;
-                if (isDisposable)
+                if (isDisposed)
                 {
                     return false;
                 }
-                LogManager.WriterNormalLog("连接物联网失败:" + exp.Message.ToString());
+                LogManager.WriterNormalLog("连接物联网失败:" + exp.Message);
                 return false;
             }
             return true;
@@ -163,12 +163,11 @@ namespace Evlabex.Network
         {
             MqttSign mSign = new MqttSign();
             mSign.calculate(config.TopicProductkey, config.DeviceUuid, config.DeviceSecret);
-            TopicUrl = string.Format("ssl://{0}.iot-as-mqtt.cn-shanghai.aliyuncs.com:1883", config.TopicProductkey);
-            string clientId = mSign.getClientid();
-            ClientId = clientId;
-            Topic_user_name = mSign.getUsername();
-            Topic_password = mSign.getPassword();
-            Topic_sub_command = config.TopicSubcommand;
+            BrokerUrl = string.Format("ssl://{0}.iot-as-mqtt.cn-shanghai.aliyuncs.com:1883", config.TopicProductkey);
+            ClientId = mSign.getClientid();
+            UserName = mSign.getUsername();
+            Password = mSign.getPassword();
+            CommandTopic = config.TopicSubcommand;
             LogManager.WriterNormalLog("开始新的连接");
             NewConnect();
             LogManager.WriterNormalLog("连接执行完毕");
@@ -212,7 +211,7 @@ namespace Evlabex.Network
         {
             try
             {
-                if (string.IsNullOrWhiteSpace(TopicUrl))
+                if (string.IsNullOrWhiteSpace(BrokerUrl))
                 {
                     return;
                 }
@@ -226,14 +225,14 @@ namespace Evlabex.Network
                     Disconnect();
                     client = null;
                 }
-                if (TopicUrl.StartsWith("ssl:"))
+                if (BrokerUrl.StartsWith("ssl:"))
                 {
-                    var url = new Uri(TopicUrl);
+                    var url = new Uri(BrokerUrl);
                     client = new MqttClient(url.Host, url.Port, true, null, null, MqttSslProtocols.TLSv1_2);
                 }
                 else
                 {
-                    client = new MqttClient(TopicUrl);
+                    client = new MqttClient(BrokerUrl);
                 }
                 client.MqttMsgPublishReceived += ClientMqttMsgPublishReceived;
                 client.MqttMsgUnsubscribed += ClientMqttMsgUnsubscribed;
@@ -264,7 +263,7 @@ namespace Evlabex.Network
         {
             #region 极端的时候会出现连接断开 但是如果依然是重连统一在WaiteConnect中进行
             isconnected = false;
-            if (!isDisposable)
+            if (!isDisposed)
             {
                 LogManager.WriterNormalLog("MQTT连接中断,尝试重连");
                 bool isValid = Internet.IsConnectInternet();
@@ -321,7 +320,7 @@ namespace Evlabex.Network
 
         public void Dispose()
         {
-            isDisposable = true;
+            isDisposed = true;
             NetworkChange.NetworkAvailabilityChanged -= NetworkChangeNetworkAvailabilityChanged;
             NetworkChange.NetworkAddressChanged -= NetworkChangeNetworkAddressChanged;
             if (client != null)

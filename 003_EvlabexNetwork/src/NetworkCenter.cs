@@ -48,8 +48,7 @@ namespace Evlabex.Network
                 using (var ms = new MemoryStream())
                 {
                     streamResponse.CopyTo(ms);
-                    var bytes = ms.ToArray();
-                    var result = Encoding.UTF8.GetString(bytes);
+                    var result = Encoding.UTF8.GetString(ms.ToArray());
                     if (!string.IsNullOrWhiteSpace(result))
                     {
                         LogManager.WriterNormalLog(string.Format("请求成功服务端回复{0}", result));
@@ -103,7 +102,7 @@ namespace Evlabex.Network
                     bool answered = false;
                     try
                     {
-                        var streamResponse = ((HttpWebResponse)webRequest.EndGetResponse(result)).GetResponseStream();
+                        var streamResponse = webRequest.EndGetResponse(result).GetResponseStream();
                         responseResult = InitResponse(streamResponse, responseResult);
                         answered = true;
                         response(responseResult);
@@ -140,7 +139,7 @@ namespace Evlabex.Network
             try
             {
                 webRequest = GetRequest(request);
-                var streamResponse = ((HttpWebResponse)webRequest.GetResponse()).GetResponseStream();
+                var streamResponse = webRequest.GetResponse().GetResponseStream();
                 responseResult = InitResponse(streamResponse, responseResult);
             }
             catch (Exception exp)
@@ -167,12 +166,11 @@ namespace Evlabex.Network
                 {
                     try
                     {
-                        var streamResponse = ((HttpWebResponse)webRequest.EndGetResponse(response)).GetResponseStream();
+                        var streamResponse = webRequest.EndGetResponse(response).GetResponseStream();
                         using (var ms = new MemoryStream())
                         {
                             streamResponse.CopyTo(ms);
-                            var bytes = ms.ToArray();
-                            var result = Encoding.UTF8.GetString(bytes);
+                            var result = Encoding.UTF8.GetString(ms.ToArray());
                             if (result != null)
                             {
                                 LogManager.WriterNormalLog(result);

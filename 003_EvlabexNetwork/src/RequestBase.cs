@@ -48,8 +48,7 @@ namespace Evlabex.Network
         {
             body = RequestBodyJson;
         }
-        var params1 = RequestInfo.CreateURl(body, DateTime.Now.DateTimeToStamp().ToString(), Uuid);
-        return string.Format("{0}{1}{2}", RequestInfo.BaseUrl, ActionParam, params1);
+        return string.Format("{0}{1}{2}", RequestInfo.BaseUrl, ActionParam, RequestInfo.CreateURl(body, DateTime.Now.DateTimeToStamp().ToString(), Uuid));
     }
 
     public string ToJson(object targert)

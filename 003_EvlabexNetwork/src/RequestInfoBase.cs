@@ -13,8 +13,7 @@ namespace Evlabex.Network
 
         private string CreateSign(string payload, string sequence, string timestamp, string uuid)
         {
-            var hash = string.Format("appid={0}&appkey={1}&payload={2}&sequence={3}&timestamp={4}&uuid={5}&version={6}", AppId, AppKey, payload, sequence, timestamp, uuid, Version).GetMd5Hash();
-            return hash;
+            return string.Format("appid={0}&appkey={1}&payload={2}&sequence={3}&timestamp={4}&uuid={5}&version={6}", AppId, AppKey, payload, sequence, timestamp, uuid, Version).GetMd5Hash();
         }
         public string CreateURl(string payload, string sequence, string uuid = "")
         {
