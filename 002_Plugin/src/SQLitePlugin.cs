@@ -47,10 +47,10 @@ namespace Plugin
                     if (row["value"] != null && !string.Empty.Equals(row["value"].ToString().Trim()))
                     {
                         //原版本号
-                        string pre_version2 = row["value"].ToString().Trim();
-                        if (VerCompare(this_version, pre_version2))
+                        string stored_version = row["value"].ToString().Trim();
+                        if (VerCompare(this_version, stored_version))
                         {
-                            UpdateData(pre_version2);
+                            UpdateData(stored_version);
 
                             helper.ExecuteNonQuery("replace into settings (key, value, remark) values ('version', '" + this_version + "', '版本号')");
                         }
@@ -69,18 +69,18 @@ namespace Plugin
         //判断是否需要更新数据库
         private bool VerCompare(string this_version, string pre_version)
         {
-            List<string> version = this_version.Trim().Split('.').ToList();
-            List<string> pre_version2 = pre_version.Trim().Split('.').ToList();
+            List<string> this_parts = this_version.Trim().Split('.').ToList();
+            List<string> pre_parts = pre_version.Trim().Split('.').ToList();
 
-            int v1 = int.Parse(version[0]);
-            int v2 = int.Parse(version[1]);
-            int v3 = int.Parse(version[2]);
-            int v4 = int.Parse(version[3]);
+            int v1 = int.Parse(this_parts[0]);
+            int v2 = int.Parse(this_parts[1]);
+            int v3 = int.Parse(this_parts[2]);
+            int v4 = int.Parse(this_parts[3]);
 
-            int p1 = int.Parse(pre_version2[0]);
-            int p2 = int.Parse(pre_version2[1]);
-            int p3 = int.Parse(pre_version2[2]);
-            int p4 = int.Parse(pre_version2[3]);
+            int p1 = int.Parse(pre_parts[0]);
+            int p2 = int.Parse(pre_parts[1]);
+            int p3 = int.Parse(pre_parts[2]);
+            int p4 = int.Parse(pre_parts[3]);
 
             if (v1 > p1 || (v1 == p1 && v2 > p2) || (v1 == p1 && v2 == p2 && v3 > p3) || (v1 == p1 && v2 == p2 && v3 == p3 && v4 > p4))
             {
@@ -280,7 +280,7 @@ namespace Plugin
 
         public int InitData()
         {
-            List<string> sqlList = new List<string>(); ;
+            List<string> sqlList = new List<string>();
             string sql;
 
             sql = @"CREATE TABLE ""accounts"" (
@@ -657,7 +657,7 @@ namespace Plugin
 
         public void UpdateData(string version)
         {
-            List<string> sqlList = new List<string>(); ;
+            List<string> sqlList = new List<string>();
             string sql;
 
             sql = @"INSERT INTO accounts (""name"", in_out, createtime, fingerprint) SELECT '会员卡', 6, '2020-01-06 14:54:02', '920a797d51c97d1ffa1f5a0c492196a9' WHERE NOT EXISTS (SELECT 1 FROM accounts WHERE name='会员卡');";
