@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the ad service that 003_EvlabexNetwork talks to; the service itself is not rebuilt here.
+"""Stand-in for the ad service that Evlabex.Network talks to; the service itself is not rebuilt here.
 
     python3 stubs/adservice.py --appkey KEY --ads stubs/ads.json [--port PORT] --cert FILE --key FILE
 
