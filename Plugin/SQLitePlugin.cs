@@ -92,6 +92,12 @@ namespace Plugin
             }
         }
 
+        //错误回调的JSON,message经JSON转义
+        private static string ErrorJson(Exception ex)
+        {
+            return "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
+        }
+
         public string ExecuteQuery(string sql, IJavascriptCallback successback = null, IJavascriptCallback errorBack = null)
         {
             string results;
@@ -133,8 +139,7 @@ namespace Plugin
             }
             catch (Exception ex)
             {
-                results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
-                results = results.Replace("\r\n", "");
+                results = ErrorJson(ex);
                 if (errorBack != null)
                 {
                     Task.Factory.StartNew(async () =>
@@ -177,9 +182,7 @@ namespace Plugin
                     {
                         using (errorBack)
                         {
-                            string results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
-                            results = results.Replace("\r\n", "");
-                            await errorBack.ExecuteAsync(results);
+                            await errorBack.ExecuteAsync(ErrorJson(ex));
                         }
                     });
                 }
@@ -265,9 +268,7 @@ namespace Plugin
                     {
                         using (errorBack)
                         {
-                            string results = "{\"code\":\"" + ex.HResult.ToString() + "\",\"message\":" + JsonConvert.ToString(ex.Message) + "}";
-                            results = results.Replace("\r\n", "");
-                            await errorBack.ExecuteAsync(results);
+                            await errorBack.ExecuteAsync(ErrorJson(ex));
                         }
                     });
                 }
